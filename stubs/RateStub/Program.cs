@@ -67,7 +67,7 @@ namespace RateStub
 
         static string RateXml(string service, decimal charge)
         {
-            return string.Format(CultureInfo.InvariantCulture, "<Rate><Service>{0}</Service><Charge>{1}</Charge></Rate>", service, charge);
+            return string.Format(CultureInfo.InvariantCulture, "<Rate><Service>{0}</Service><Charge>{1}</Charge></Rate>", service, decimal.Round(charge, 2));
         }
     }
 }
