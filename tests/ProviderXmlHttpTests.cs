@@ -54,7 +54,7 @@ namespace SelviNex.M3Services.Tests
         {
             ResultBase result = provider.ProcessRequest(string.Format(
                 "<M3HttpRequest><Method>{0}</Method><UrlString>{1}{2}</UrlString>{3}</M3HttpRequest>", method, url, path, more));
-            server.Wait();
+            server.Wait(10000);
             return result;
         }
 
