@@ -46,7 +46,7 @@ namespace SelviNex.M3Services
                 if (ex is SoapException)
                 {
                     SoapException soap_ex = (SoapException)ex;
-                    if (soap_ex != null)
+                    if (soap_ex != null && soap_ex.Detail != null)
                     {
                         result.Content = soap_ex.Detail.InnerXml;
                     }
