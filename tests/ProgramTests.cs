@@ -11,6 +11,16 @@ namespace SelviNex.M3Services.Tests
     {
         internal static readonly string ProgramPath = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "M3Services.exe");
 
+        // a loopback port that nothing listens on now
+        internal static int FreePort()
+        {
+            TcpListener free = new TcpListener(IPAddress.Loopback, 0);
+            free.Start();
+            int port = ((IPEndPoint)free.LocalEndpoint).Port;
+            free.Stop();
+            return port;
+        }
+
         // runs M3Services.exe under mono on a request file, as a user would, with the settings it ships with
         internal static int RunProgram(string provider, string request, out string output)
         {
@@ -31,11 +41,7 @@ namespace SelviNex.M3Services.Tests
         [Fact]
         public void PrintsTheResultAndExitsOneWhenTheProviderFailsAndTwoForAnUnknownProvider()
         {
-            TcpListener closed = new TcpListener(IPAddress.Loopback, 0);
-            closed.Start();
-            int port = ((IPEndPoint)closed.LocalEndpoint).Port;
-            closed.Stop();
-            string request = string.Format("<M3HttpRequest><Method>GET</Method><UrlString>http://localhost:{0}/</UrlString></M3HttpRequest>", port);
+            string request = string.Format("<M3HttpRequest><Method>GET</Method><UrlString>http://localhost:{0}/</UrlString></M3HttpRequest>", FreePort());
             string output;
 
             Assert.Equal(1, RunProgram("Http", request, out output));

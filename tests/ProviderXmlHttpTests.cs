@@ -1,7 +1,6 @@
 using System;
 using System.IO;
 using System.Net;
-using System.Net.Sockets;
 using System.Text;
 using System.Threading.Tasks;
 using BrotliSharpLib;
@@ -17,10 +16,7 @@ namespace SelviNex.M3Services.Tests
 
         public ProviderXmlHttpTests()
         {
-            TcpListener free = new TcpListener(IPAddress.Loopback, 0);
-            free.Start();
-            url = string.Format("http://localhost:{0}/", ((IPEndPoint)free.LocalEndpoint).Port);
-            free.Stop();
+            url = string.Format("http://localhost:{0}/", ProgramTests.FreePort());
             listener.Prefixes.Add(url);
             listener.Start();
         }
