@@ -32,8 +32,8 @@ namespace SelviNex.M3Services
 
                 // deserialize the request xml to a request object
                 StringReader sr = new StringReader(reqXml);
-                XmlSerializer xsRateReq = new XmlSerializer(typeof(M3HttpRequest));
-                M3HttpRequest httpReq = xsRateReq.Deserialize(sr) as M3HttpRequest;
+                XmlSerializer xsHttpReq = new XmlSerializer(typeof(M3HttpRequest));
+                M3HttpRequest httpReq = xsHttpReq.Deserialize(sr) as M3HttpRequest;
                 string HttpMethod = httpReq.Method.ToUpper();
                 AppLog.WriteEntry(AppLog.EType.All, httpReq.UrlString, string.Format("ProviderXmlHttp.ProcessRequest: {0}", HttpMethod));
 
